@@ -22,6 +22,14 @@ namespace LORVARA.Gateway.InterfaceTypes
         public const string TypeNS = @"http://www.show.scot.nhs.uk/lorvara/gateway/messaging/type";
     }
 
+    public class AcknowledgeCode
+    {
+        /// <summary>
+        /// The Acknowledge.Code of a call that succeeded.
+        /// </summary>
+        public const int Success = 0;
+    }
+
     public class ExtraInfoRequest
     {
         public String InfoName;
