@@ -459,6 +459,7 @@ namespace ELNETOR
                     foreach (XmlNode currQuestionNode in questionsNodeList)
                     {
                         patDetValue = "";
+                        formatStr = "";
                         lastValueIndex = -1;
                         FilteredPatientXml = null;
                         currPatDetObj = null;
@@ -539,8 +540,6 @@ namespace ELNETOR
                                         // is replaced by the value of the prepopulation xpath with
                                         // that id. For example "[1][2]" with values "12 High St"
                                         // and "Leith" and separator " " gives "12 High St Leith".
-                                        // formatStr is not reset between questions, so a value
-                                        // left from an earlier question can carry over here.
                                         if (formatStr.Length > 0)
                                         {
                                             formattedPatDetValue = formatStr;
