@@ -254,8 +254,7 @@ namespace ELNETOR
 							// New templates are inserted directly after the catch-all template
 							// matching "*". The stylesheet must contain that template, or this
 							// throws and is reported as 21004. The filter document is modified in
-							// place, and because it is shared, templates accumulate across
-							// questions.
+							// place: applyFilters hands in a copy for each question.
 							selectedNode = StylesheetXml.DocumentElement.SelectSingleNode(xPath, xsltNSManager);
 							selectedNode.ParentNode.InsertAfter(objTemplateNode, selectedNode);
 						}
@@ -1272,9 +1271,10 @@ namespace ELNETOR
             }
             if (Acknowledgement.Code == 0)
             {
+                // The question's templates go into its own copy of the filter stylesheet, so the
+                // transform applies this question's filters only.
+                filterStylesheetXml = (XmlDocument)filterStylesheetXml.CloneNode(true);
                 Acknowledgement = CreateFilterStylesheet(protocolXml, strQuestionId, prepopulationXml, filterStylesheetXml, applicationName);
-                // The filter templates are added to the shared stylesheet before the transform is
-                // loaded. Each transform compiles the stylesheet with all templates added so far.
                 if (Acknowledgement.Code == 0)
                 {
                     Acknowledgement = ConvertXmlToXPathDocument(nodePatInfo.OuterXml, out singlePatInfoXmlDoc);
