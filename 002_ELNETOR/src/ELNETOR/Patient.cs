@@ -1234,6 +1234,7 @@ namespace ELNETOR
                             testDateTime = DateTime.Parse(dateValueTxt);
                             if (baseDateTime > testDateTime)
                             {
+                                dateValueTxt = recordedDatetxt;
                                 if (strProperty.Length > 0)
                                 {
                                     PropertyNode = EachPatRecordNode.SelectSingleNode("descendant::tpi:" + strProperty, tpiNameSpaceManager);
@@ -1370,7 +1371,9 @@ namespace ELNETOR
                     string codeValue;
                     string schemeValue;
                     strXPath = "descendant::tpi:Code";
-                    patDetCodedValueParent = nodePatInfo.ParentNode;
+                    // A record holds its own Code and Scheme; a single coded value has them
+                    // beside it, under its parent.
+                    patDetCodedValueParent = nodePatInfo.SelectSingleNode(strXPath, NSManager) != null ? nodePatInfo : nodePatInfo.ParentNode;
                     codeValue = patDetCodedValueParent.SelectSingleNode(strXPath, NSManager).InnerText;
                     strXPath = "descendant::tpi:Scheme";
                     schemeValue = patDetCodedValueParent.SelectSingleNode(strXPath, NSManager).InnerText;
