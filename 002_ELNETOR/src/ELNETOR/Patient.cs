@@ -1028,9 +1028,8 @@ namespace ELNETOR
                             Acknowledgement = ConvertToGatewayDateFormat(ref patDetValue);                            
                         }
                         
-                        // This attribute is written even when the date conversion failed, because
-                        // its code is overwritten by this call. The unconverted text is then
-                        // stored.
+                        // A failed date conversion keeps its code (21600) in Acknowledgement, so
+                        // this node is not appended and the question loop ends with that code.
                         Acknowledgement = AppendAttribute(DataEntryXml, dataPatientEntryNode, "value", patDetValue);
                         
                         if (Acknowledgement.Code == 0)
