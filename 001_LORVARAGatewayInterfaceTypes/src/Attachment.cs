@@ -27,8 +27,8 @@ namespace LORVARA.Gateway.InterfaceTypes
             m_lngMessageId = 0;
             m_intFileType = 0;
             // 1753 is the same zero date as GatewayConstants.ZERO_DATE_STRING and stands for "no
-            // upload time yet". The day-month-year text is parsed with the current culture.
-            m_dtUploadTime = System.DateTime.Parse("01/Jan/1753");
+            // upload time yet". The day-month-year text is parsed with the invariant culture.
+            m_dtUploadTime = System.DateTime.Parse("01/Jan/1753", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public string FileName
