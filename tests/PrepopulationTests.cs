@@ -107,6 +107,22 @@ namespace LORVARA.Tests
         }
 
         [Fact]
+        public void CompositeLeavesOutARowWithAnEmptyXpath()
+        {
+            string prepopulation = TempFile("prepopulation.xml", "<questions>"
+                + "<question object='Demographics' property='Address' format='[1][2][3]' separator=', '>"
+                + "<xpath id='1'>" + Demographics + "Address/tpi:Line1</xpath><xpath id='2'></xpath>"
+                + "<xpath id='3'>" + Demographics + "Address/tpi:Postcode</xpath></question>"
+                + "</questions>");
+            XmlDocument dataEntry;
+            Acknowledge ack = Run(Protocol("<question id='address' type='text' object='Demographics' property='Address'/>"),
+                Sample("patient.xml"), out dataEntry, prepopulation);
+
+            Assert.Equal(0, ack.Code);
+            Assert.Equal("12 High Street, EH6 1AA", Value(dataEntry, "address"));
+        }
+
+        [Fact]
         public void EachFilteredQuestionIsFilteredWithItsOwnTemplatesOnly()
         {
             XmlDocument dataEntry;

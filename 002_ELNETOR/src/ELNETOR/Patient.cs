@@ -550,13 +550,13 @@ namespace ELNETOR
                                                 if (Acknowledgement.Code == 0)
                                                 {
                                                     strExistingXPath = tmpPPNde.InnerText;
+                                                    // A row with an empty xpath has no value, and its
+                                                    // marker is removed like that of a blank value.
+                                                    arr[counta, 0] = "";
+                                                    arr[counta, 1] = strPPID;
                                                     if (strExistingXPath.Length > 0)
                                                     {
                                                         SelectInfoFromPatientDetails(strExistingXPath, patientDetailsXml, tpiNSManager, out patDetValue);
-                                                        // The slot for a prepopulation row with an empty
-                                                        // xpath, or with a failed id lookup, is left null.
-                                                        // The later Trim() on that slot then throws and ends
-                                                        // the whole question loop.
                                                         arr[counta, 0] = patDetValue;
                                                         arr[counta, 1] = strPPID;
                                                     }
