@@ -203,6 +203,23 @@ namespace LORVARA.Tests
         }
 
         [Fact]
+        public void UnreadableTableDateBlanksOnlyItsOwnCell()
+        {
+            XmlDocument dataEntry;
+            Acknowledge ack = Run(Protocol("<question id='t' type='table' object='Diagnosis' property='Diagnoses'>"
+                + "<filters type='Generic' count='2'/><column id='when' property='RecordedDate' type='date'/>"
+                + "<column id='what' property='Description'/></question>"
+                + "<question id='surname' type='text' object='Demographics' property='Surname'/>"),
+                Sample("patient.xml").Replace("2016-01-20", "2016-01-20T09:30"), out dataEntry);
+
+            Assert.Equal(0, ack.Code);
+            XmlNodeList columns = dataEntry.SelectNodes("//prtobjct[@id='t']/row[@id='2']/column/@value");
+            Assert.Equal("", columns[0].Value);
+            Assert.Equal("Essential hypertension", columns[1].Value);
+            Assert.Equal("Smith", Value(dataEntry, "surname"));
+        }
+
+        [Fact]
         public void UnreadableInputIsReportedWithItsCode()
         {
             XmlDocument dataEntry;

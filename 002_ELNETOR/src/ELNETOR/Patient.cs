@@ -1147,16 +1147,16 @@ namespace ELNETOR
                         XmlElement columnNode = DataEntryXml.CreateNode(XmlNodeType.Element, "column", "") as XmlElement;
                         AppendAttribute(DataEntryXml, columnNode, "id", strcolumnId);
                         AppendAttribute(DataEntryXml, columnNode, "columnlabel", strcolumnLabeltextValue);
+                        Acknowledge dateAck = new Acknowledge();
                         if (strcolumnType == "date" && patDetValue.Length > 0)
                         {
                             //convert our gateway stored date into one that's readable in the gateway
-                            Acknowledgement = ConvertToGatewayDateFormat(ref patDetValue);
+                            dateAck = ConvertToGatewayDateFormat(ref patDetValue);
                         }
 
-                        // Acknowledgement may still hold an error from an earlier column's date
-                        // conversion, and then every later value is blanked. A failed conversion
-                        // writes an empty value instead of the raw date.
-                        if (Acknowledgement.Code == 0)
+                        // A failed conversion writes an empty value for this column instead of
+                        // the raw date; later columns and questions are not affected.
+                        if (dateAck.Code == 0)
                         {
                             AppendAttribute(DataEntryXml, columnNode, "value", patDetValue);
                         }
