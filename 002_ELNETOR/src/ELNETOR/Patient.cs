@@ -558,7 +558,6 @@ namespace ELNETOR
                                                     {
                                                         SelectInfoFromPatientDetails(strExistingXPath, patientDetailsXml, tpiNSManager, out patDetValue);
                                                         arr[counta, 0] = patDetValue;
-                                                        arr[counta, 1] = strPPID;
                                                     }
                                                 }
                                                 counta++;
