@@ -1,8 +1,6 @@
 using System.Xml;
-using System.Web;
 using System.Web.Services.Protocols;
 using System.Web.Services;
-using System.ComponentModel;
 using LORVARA.Gateway.ThirdParty;
 using LORVARA.Gateway.InterfaceTypes;
 
@@ -65,14 +63,14 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 		public bool getLogonPage(string instance, string progName, string progId, string patientKey, string token, out string logonPage)
 		{
 			bool result = false;
-			Acknowledge ack = new LORVARA.Gateway.InterfaceTypes.Acknowledge();
+			Acknowledge ack = new Acknowledge();
 			// logonPage must be assigned before the call because it is an out parameter; its value
 			// after the call comes from the inner interface.
 			logonPage = "";
 			// The store path is resolved and a new Interface is built on every call; no state is
 			// kept between requests.
 			string p = Context.Request.MapPath( xmlDataStoreLocation );
-			LORVARA.Gateway.ThirdParty.Interface myInterface = new LORVARA.Gateway.ThirdParty.Interface( p );
+			Interface myInterface = new Interface( p );
 			ack = myInterface.getLogonPage(instance, progName, progId, patientKey, token, out logonPage);
 			
 			
@@ -105,7 +103,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 		{
 			bool result;
 			string p = Context.Request.MapPath( xmlDataStoreLocation );
-			LORVARA.Gateway.ThirdParty.Interface myInterface = new LORVARA.Gateway.ThirdParty.Interface( p );
+			Interface myInterface = new Interface( p );
 			Acknowledge ack = myInterface.getInstances(out instanceNames );
 			
 			if(ack.Code == 0)
@@ -142,7 +140,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 			token = "";
 			pwdStatusCode = 0;
 			string p = Context.Request.MapPath( xmlDataStoreLocation );
-			LORVARA.Gateway.ThirdParty.Interface myInterface = new LORVARA.Gateway.ThirdParty.Interface( p );
+			Interface myInterface = new Interface( p );
 			Acknowledge ack;
 			ack = myInterface.logon(username, password, instance, out token, out pwdStatusCode );
 			bool logonPassed = false;
@@ -181,7 +179,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 		{
 			bool result;
 			string p = Context.Request.MapPath( xmlDataStoreLocation );
-			LORVARA.Gateway.ThirdParty.Interface myInterface = new LORVARA.Gateway.ThirdParty.Interface( p );
+			Interface myInterface = new Interface( p );
 			Acknowledge ack = myInterface.changePassword( username, oldpassword, newpassword, instance);
 			
 			if(ack.Code == 0)

@@ -1,7 +1,5 @@
 #region USING DIRECTIVES
 
-using System;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using LORVARA.Gateway.InterfaceTypes;
 
@@ -27,16 +25,16 @@ namespace ELNETOR
     }
     #endregion
 
-    public class PrePopulate : LORVARA.Gateway.InterfaceTypes.CommonGateway, ELNETOR.IWebApp
+    public class PrePopulate : CommonGateway, IWebApp
     {
         private Acknowledge m_objAck;
 
-        public LORVARA.Gateway.InterfaceTypes.Acknowledge Acknowledgement
+        public Acknowledge Acknowledgement
         {
             get { return m_objAck; }
             set { m_objAck = value; }
         }
-        public LORVARA.Gateway.InterfaceTypes.Acknowledge ProcessPatientInformation(string protocolXml, string patientDetailsXml, string applicationName, string prepopulationXMLPath, string filterXSLTPath, out string DataEntryXml)
+        public Acknowledge ProcessPatientInformation(string protocolXml, string patientDetailsXml, string applicationName, string prepopulationXMLPath, string filterXSLTPath, out string DataEntryXml)
         {
             // A new Patient per call keeps calls independent of each other.
             Patient p = new Patient();

@@ -4,10 +4,7 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.IO;
-using System.Security;
-using LORVARA.Gateway;
 using System.Globalization;
-using System.Runtime.Remoting;
 using LORVARA.Gateway.InterfaceTypes;
 
 namespace ELNETOR

@@ -1,10 +1,4 @@
-using System;
-using System.Xml;
-using System.Resources;
-using XsltTransformation.ExtensionObjects;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
-using System.Xml.XPath;
 
 namespace ELNETOR
 {
