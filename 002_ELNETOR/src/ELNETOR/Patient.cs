@@ -88,7 +88,7 @@ namespace ELNETOR
 					catch (Exception ex)
 					{
 						errMsg = "There was a problem loading a Prepopulation Xml file. Error details: " + ex.Message;
-						Acknowledgement.Code = 21000;
+						Acknowledgement.Code = (int)ErrorEnum.ErrorLoadingPrepopulationXmlFiles;
 						Acknowledgement.Detail = errMsg;
 						Acknowledgement.Source = ex.Source;
 					}
@@ -111,7 +111,7 @@ namespace ELNETOR
 						catch (Exception ex)
 						{
 							errMsg = "Problem creating DataEntry xml. Details: " + ex.Message;
-							Acknowledgement.Code = 21009;
+							Acknowledgement.Code = (int)ErrorEnum.ErrorCreatingDataEntryXml;
 							Acknowledgement.Source = ex.Source;
 							Acknowledgement.Detail = errMsg;
 						}
@@ -152,7 +152,7 @@ namespace ELNETOR
 			catch (Exception ex)
 			{
 				errMsg = "Problem getting the patient details schema version. Details: " + ex.Message;
-				objAck.Code = 21019;
+				objAck.Code = (int)ErrorEnum.UnexpectedErrorGettingSchemaVersionFromPatientDetailsXml;
 				objAck.Source = ex.Source;
 				objAck.Detail = errMsg;
 			}
@@ -209,7 +209,7 @@ namespace ELNETOR
 					}
 					catch (Exception ex)
 					{
-						objAck.Code = 21020;
+						objAck.Code = (int)ErrorEnum.UnexpectedErrorWritingPatientDetailsToDisk;
 						objAck.Detail = ex.Message + "Unable to save the patient details xml to disk - debugdirectory=" + debugDir;
 					}
 				}
@@ -261,7 +261,7 @@ namespace ELNETOR
 			catch (Exception ex)
 			{
 				errMsg = "Problem creating Prepopulation stylesheet. Details: " + ex.Message;
-				Acknowledgement.Code = 21004;
+				Acknowledgement.Code = (int)ErrorEnum.ErrorCreatingPrepopulationStylesheet;
 				Acknowledgement.Source = ex.Source;
 				Acknowledgement.Detail = errMsg;
 			}
@@ -288,7 +288,7 @@ namespace ELNETOR
 			catch (Exception ex)
 			{
 				errMsg = "Problem loading patient details filter stylesheet. Details: " + ex.Message;
-				Acknowledgement.Code = 21007;
+				Acknowledgement.Code = (int)ErrorEnum.ErrorLoadingFilterStylesheet;
 				Acknowledgement.Source = ex.Source;
 				Acknowledgement.Detail = errMsg;
 			}
@@ -321,7 +321,7 @@ namespace ELNETOR
 				catch (Exception ex)
 				{
 					errMsg = "Problem applying stylesheet. Details: " + ex.Message;
-					Acknowledgement.Code = 21008;
+					Acknowledgement.Code = (int)ErrorEnum.ErrorApplyingFilterStylesheet;
 					Acknowledgement.Source = ex.Source;
 					Acknowledgement.Detail = errMsg;
 				}
@@ -342,7 +342,7 @@ namespace ELNETOR
             }
             catch (Exception ex)
             {
-                Acknowledgement.Code = 21015;
+                Acknowledgement.Code = (int)ErrorEnum.ErrorRetrievingAttributeValue;
                 Acknowledgement.Source = ex.Source;
                 Acknowledgement.Detail = "Problem getting attribute value. Details: " + ex.Message;
             }
@@ -363,7 +363,7 @@ namespace ELNETOR
             catch (Exception ex)
             {
                 errMsg = "Problem creating namespace manager for patientDetailsXml. Details: " + ex.Message;
-                objAck.Code = 21010;
+                objAck.Code = (int)ErrorEnum.ErrorCreatingNamespaceManager;
                 objAck.Source = ex.Source;
                 objAck.Detail = errMsg;
             }
@@ -417,7 +417,7 @@ namespace ELNETOR
                 catch (Exception ex)
                 {
                     errMsg= "Problem loading Xml. Details: " + ex.Message;
-                    Acknowledgement.Code= 21011;
+                    Acknowledgement.Code= (int)ErrorEnum.ErrorLoadingXml;
                     Acknowledgement.Source= ex.Source;
                     Acknowledgement.Detail= errMsg;
                 }
@@ -434,7 +434,7 @@ namespace ELNETOR
                 catch (Exception ex)
                 {
                     errMsg= "Problem applying Xpath to protocolXml. Details: " + ex.Message;
-                    Acknowledgement.Code= 21012;
+                    Acknowledgement.Code= (int)ErrorEnum.ErrorApplyingXpath;
                     Acknowledgement.Source= ex.Source;
                     Acknowledgement.Detail= errMsg;
                 }
@@ -718,7 +718,7 @@ namespace ELNETOR
                             catch (Exception ex)
                             {
                                 errMsg = "Problem applying Xpath to protocolXml. Details: " + ex.Message;
-                                Acknowledgement.Code = 21012;
+                                Acknowledgement.Code = (int)ErrorEnum.ErrorApplyingXpath;
                                 Acknowledgement.Source = ex.Source;
                                 Acknowledgement.Detail = errMsg;
                                 break; //drop out of the all question nodes loop.
@@ -758,7 +758,7 @@ namespace ELNETOR
                 catch (Exception ex)
                 {
                     errMsg = "Problem looping through question nodes when building DataEntry xml. Details: " + ex.Message;
-                    Acknowledgement.Code = 21013;
+                    Acknowledgement.Code = (int)ErrorEnum.ErrorLoopingThroughQuestionNodes;
                     Acknowledgement.Source = ex.Source;
                     Acknowledgement.Detail = errMsg;
                 }
@@ -818,7 +818,7 @@ namespace ELNETOR
             catch (Exception ex)
             {
                 errMsg = "Problem sorting and restricting the selected patient details. Details: " + ex.Message;
-                Acknowledgement.Code = 21022;
+                Acknowledgement.Code = (int)ErrorEnum.UnexpectedErrorSortingAndRestrictingSelectedPatientDetails;
                 Acknowledgement.Source = ex.Source;
                 Acknowledgement.Detail = errMsg;
             }
@@ -852,7 +852,7 @@ namespace ELNETOR
             catch (Exception ex)
             {
                 errMsg = "Problem getting the count attribute from the generic filter for question. Details: " + ex.Message;
-                Acknowledgement.Code = 21021;
+                Acknowledgement.Code = (int)ErrorEnum.UnexpectedErrorGettingCountAttributeFromGenericFilter;
                 Acknowledgement.Source = ex.Source;
                 Acknowledgement.Detail = errMsg;
             }
@@ -874,7 +874,7 @@ namespace ELNETOR
                 catch (Exception ex)
                 {
                     errMsg = "Problem loading the patient details xml into an xml document, Details: " + ex.Message;
-                    Acknowledgement.Code = 21011;
+                    Acknowledgement.Code = (int)ErrorEnum.ErrorLoadingXml;
                     Acknowledgement.Source = ex.Source;
                     Acknowledgement.Detail = errMsg;
                 }
@@ -933,7 +933,7 @@ namespace ELNETOR
             catch (Exception ex)
             {
                 errMsg = "Problem selecting the patient details for this question, Details: " + ex.Message;
-                Acknowledgement.Code = 21017;
+                Acknowledgement.Code = (int)ErrorEnum.ErrorSelectingPatientDetailsFromXml;
                 Acknowledgement.Source = ex.Source;
                 Acknowledgement.Detail = errMsg;
             }
@@ -962,7 +962,7 @@ namespace ELNETOR
             catch (Exception ex)
             {
                 errMsg = "Problem selecting the patient details for this question. strXpath=" + xPath + ", Details: " + ex.Message;
-                Acknowledgement.Code = 21017;
+                Acknowledgement.Code = (int)ErrorEnum.ErrorSelectingPatientDetailsFromXml;
                 Acknowledgement.Source = ex.Source;
                 Acknowledgement.Detail = errMsg;
             }
@@ -1037,7 +1037,7 @@ namespace ELNETOR
                             catch (Exception ex)
                             {
                                  errMsg = "Problem appending the data entry xml node to the root node. Details: " + ex.Message;
-                                 Acknowledgement.Code = 21018;
+                                 Acknowledgement.Code = (int)ErrorEnum.ErrorAppendingDataEntryXmlNode;
                                  Acknowledgement.Source = ex.Source;
                                  Acknowledgement.Detail = errMsg;
                             }
@@ -1064,7 +1064,7 @@ namespace ELNETOR
             }
             catch (Exception ex)
             {
-                objAck.Code = 21600;
+                objAck.Code = (int)ErrorEnum.UnexpectedErrorConvertingStringToDate;
                 objAck.Detail = ex.Message;
                 objAck.Source = ex.Source;
             }
@@ -1262,7 +1262,7 @@ namespace ELNETOR
             // Here Code is set without Detail. Callers that check only Code still stop.
             if (nodePatInfo == null)
             {
-                Acknowledgement.Code = 21017;
+                Acknowledgement.Code = (int)ErrorEnum.ErrorSelectingPatientDetailsFromXml;
                 Acknowledgement.UserMsg = "The patient details node is not available to apply the filters to.";
             }
             if (Acknowledgement.Code == 0)
@@ -1297,7 +1297,7 @@ namespace ELNETOR
 			catch (Exception ex)
 			{
 				errMsg = "An error occurred loading the xml into the xpathdocument object. Detail:" + ex.Message;
-				Acknowledgement.Code = 21011;
+				Acknowledgement.Code = (int)ErrorEnum.ErrorLoadingXml;
 				Acknowledgement.Source = ex.Source;
 				Acknowledgement.Detail = errMsg;
 			}
@@ -1317,7 +1317,7 @@ namespace ELNETOR
 			}
 			catch (Exception ex)
 			{
-				Acknowledgement.Code = 21016;
+				Acknowledgement.Code = (int)ErrorEnum.ErrorSelectingGenericFiltersForQuestion;
 				Acknowledgement.Detail = "Error checking for question's generic filters: " + ex.Message;
 			}
 
@@ -1422,7 +1422,7 @@ namespace ELNETOR
 			catch (Exception ex)
 			{
 				errMsg = "Problem geting 'option' attribute value. Details: " + ex.Message;
-				Acknowledgement.Code = 21014;
+				Acknowledgement.Code = (int)ErrorEnum.ErrorGettingOptionAttibute;
 				Acknowledgement.Source = ex.Source;
 				Acknowledgement.Detail = errMsg;
 			}
@@ -1453,7 +1453,7 @@ namespace ELNETOR
             catch (Exception ex)
             {
                 Acknowledgement.Detail="Problem retrieving the filters nodes from the protocol xml. Details: " + ex.Message;
-                Acknowledgement.Code = 21001;
+                Acknowledgement.Code = (int)ErrorEnum.ErrorRetrievingFiltersCollection;
                 Acknowledgement.Source= ex.Source;
             }
             if (Acknowledgement.Code == 0)
@@ -1469,7 +1469,7 @@ namespace ELNETOR
                         }
                         catch (Exception ex)
                         {
-                            Acknowledgement.Code = 21002;
+                            Acknowledgement.Code = (int)ErrorEnum.ErrorRetrievingObjectAttributeValue;
                             Acknowledgement.Source = ex.Source;
                             Acknowledgement.Detail = "Problem retrieving the 'object' attribute value from the 'question' node in the protocol xml. Details: " + ex.Message;
                             break;
@@ -1485,7 +1485,7 @@ namespace ELNETOR
                         }
                         catch (Exception ex)
                         {
-                            Acknowledgement.Code = 21003;
+                            Acknowledgement.Code = (int)ErrorEnum.ErrorRetrievingNodeInnerText;
                             Acknowledgement.Source = ex.Source;
                             Acknowledgement.Detail = ex.Message;
                             break;
@@ -1595,7 +1595,7 @@ namespace ELNETOR
                 else
                 {
                     // A null node list is reported as 21001 with no detail.
-                    Acknowledgement.Code = 21001;
+                    Acknowledgement.Code = (int)ErrorEnum.ErrorRetrievingFiltersCollection;
                 }
             }
             return Acknowledgement;
@@ -1617,7 +1617,7 @@ namespace ELNETOR
                 catch (Exception ex)
                 {
                     errMsg = "Problem appending or creating attribute node: " + strName + ". Details: " + ex.Message;
-                    Acknowledgement.Code = 21005;
+                    Acknowledgement.Code = (int)ErrorEnum.ProblemCreatingOrAppendingAttributeNode;
                     Acknowledgement.Source = ex.Source;
                     Acknowledgement.Detail = errMsg;
                 }
