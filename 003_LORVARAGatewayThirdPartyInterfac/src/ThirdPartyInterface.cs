@@ -74,7 +74,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 			ack = myInterface.getLogonPage(instance, progName, progId, patientKey, token, out logonPage);
 			
 			
-			if( ack.Code == 0 )
+			if( ack.Code == AcknowledgeCode.Success )
 			{
 				result = true;
 			}
@@ -106,7 +106,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 			Interface myInterface = new Interface( p );
 			Acknowledge ack = myInterface.getInstances(out instanceNames );
 			
-			if(ack.Code == 0)
+			if(ack.Code == AcknowledgeCode.Success)
 			{
 				result = true;
 			}
@@ -154,7 +154,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 
 			// This check comes after token and pwdStatusCode are set, so on failure the caller
 			// gets a SOAP fault instead of those out values.
-			if(ack.Code != 0)
+			if(ack.Code != AcknowledgeCode.Success)
 			{
 				XmlNode errorDetails = buildSoapException(ack.Code.ToString(),
 					ack.Detail,
@@ -182,7 +182,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 			Interface myInterface = new Interface( p );
 			Acknowledge ack = myInterface.changePassword( username, oldpassword, newpassword, instance);
 			
-			if(ack.Code == 0)
+			if(ack.Code == AcknowledgeCode.Success)
 			{
 				result = true;
 			}

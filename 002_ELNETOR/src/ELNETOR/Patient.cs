@@ -52,7 +52,7 @@ namespace ELNETOR
 			Acknowledgement = getPatientDetailsVersion("PatientDetailsDocument",
                 "SchemaVersion", strPatientDetailsXml, out schemaVersion);
 			//2. Pass the filespaths to the supporting files that are required (prepopulation.xml, filter.xslt, and DataMapping.xml if there is one.
-			if (Acknowledgement.Code == 0)
+			if (Acknowledgement.Code == AcknowledgeCode.Success)
 			{
 				// Builds the sort stylesheet path by inserting "sort" before the extension of the
 				// filter path, and it assumes a five-character extension. For example
@@ -66,12 +66,12 @@ namespace ELNETOR
 
 			//3 Create the new worksheet xml using the supporting files and data retrieved from the 
 			//  protocol and patientdetails xml files.
-			if (Acknowledgement.Code == 0)
+			if (Acknowledgement.Code == AcknowledgeCode.Success)
 			{
 				String errMsg = "";
 
 				//load protocol and patientDetails xml into 2 xml data structures
-				if (Acknowledgement.Code == 0)
+				if (Acknowledgement.Code == AcknowledgeCode.Success)
 				{
 					try
 					{
@@ -94,7 +94,7 @@ namespace ELNETOR
 					}
 
 					//apply filters and create the Worksheet xml document.
-					if (Acknowledgement.Code == 0)
+					if (Acknowledgement.Code == AcknowledgeCode.Success)
 					{
 
 
@@ -170,11 +170,11 @@ namespace ELNETOR
 
 			//code used to store the document in a particular folder on the gateway shoud not be shipped.
 
-			if (objAck.Code == 0)
+			if (objAck.Code == AcknowledgeCode.Success)
 			{
                 //add the target Namespace
                 objAck = AddNameSpaceToXml(tmpXmlDoc, "tpi", "http://www.show.scot.nhs.uk/isd/ThirdPartyInterface", out tpiNSManager);
-				if (objAck.Code == 0)
+				if (objAck.Code == AcknowledgeCode.Success)
 				{
 					try
 					{
@@ -232,16 +232,16 @@ namespace ELNETOR
 			{
 				objTemplateNode = StylesheetXml.CreateNode(XmlNodeType.Element, "xsl", "template", xsltNamespace);
 				Acknowledgement = AppendAttribute(StylesheetXml, objTemplateNode, "match", strAttribValue);
-				if (Acknowledgement.Code == 0)
+				if (Acknowledgement.Code == AcknowledgeCode.Success)
 				{
 					//  start the filter from the filter and append it to the outputXslt doc
 					objIfNode = StylesheetXml.CreateNode(XmlNodeType.Element, "xsl", "if", xsltNamespace);
 					Acknowledgement = AppendAttribute(StylesheetXml, objIfNode, "test", strFilter);
-					if (Acknowledgement.Code == 0)
+					if (Acknowledgement.Code == AcknowledgeCode.Success)
 					{
 						objCopyOfNode = StylesheetXml.CreateNode(XmlNodeType.Element, "xsl", "copy-of", xsltNamespace);
 						Acknowledgement = AppendAttribute(StylesheetXml, objCopyOfNode, "select", ".");
-						if (Acknowledgement.Code == 0)
+						if (Acknowledgement.Code == AcknowledgeCode.Success)
 						{
 							objIfNode.AppendChild(objCopyOfNode);
 							objTemplateNode.AppendChild(objIfNode);
@@ -294,7 +294,7 @@ namespace ELNETOR
 			}
 
 
-			if (Acknowledgement.Code == 0)
+			if (Acknowledgement.Code == AcknowledgeCode.Success)
 			{
 				XmlDocument objXD = new XmlDocument();
                 XsltTransformation.ExtensionObjects.XsltDateMatch xdm = new XsltTransformation.ExtensionObjects.XsltDateMatch();
@@ -407,7 +407,7 @@ namespace ELNETOR
             Acknowledgement = AddNameSpaceToXml(patientDetailsXml, "tpi", "http://www.show.scot.nhs.uk/isd/ThirdPartyInterface", out tpiNSManager);
 
             //create a new, empty data entry xml
-            if (Acknowledgement.Code == 0)
+            if (Acknowledgement.Code == AcknowledgeCode.Success)
             {
                 DataEntryXml = new XmlDocument();
                 try
@@ -424,7 +424,7 @@ namespace ELNETOR
             }
 
             //retrieve the questions from the protocol xml file.
-            if (Acknowledgement.Code == 0)
+            if (Acknowledgement.Code == AcknowledgeCode.Success)
             {
                 strExistingXPath = "/descendant::question[@object!='']";
                 try
@@ -440,7 +440,7 @@ namespace ELNETOR
                 }
             }
 
-            if (Acknowledgement.Code == 0)
+            if (Acknowledgement.Code == AcknowledgeCode.Success)
             {
 
                 //loop through all the questions in protocolxml 
@@ -462,27 +462,27 @@ namespace ELNETOR
                         PatientDetailsNode = null;
 
                         Acknowledgement = GetAttributeValue(currQuestionNode, "object", out strObjectValue);
-                        if (Acknowledgement.Code == 0)
+                        if (Acknowledgement.Code == AcknowledgeCode.Success)
                         {
                             Acknowledgement = GetAttributeValue(currQuestionNode, "property", out strPropertyValue);
                         }
-                        if (Acknowledgement.Code == 0)
+                        if (Acknowledgement.Code == AcknowledgeCode.Success)
                         {
                             Acknowledgement = GetAttributeValue(currQuestionNode, "id", out strQuestionId);
                         }
-                        if (Acknowledgement.Code == 0)
+                        if (Acknowledgement.Code == AcknowledgeCode.Success)
                         {
                             Acknowledgement = GetAttributeValue(currQuestionNode, "type", out strQuestionType);
                         }
-                        if (Acknowledgement.Code == 0)
+                        if (Acknowledgement.Code == AcknowledgeCode.Success)
                         {
                             Acknowledgement = checkQuestionForFilters(currQuestionNode, out HasFilters);
-                            if (Acknowledgement.Code != 0)
+                            if (Acknowledgement.Code != AcknowledgeCode.Success)
                             {
                                 break; //drop out of loop
                             }
                             Acknowledgement=checkForMaxRowsRestriction(currQuestionNode,out maxRows);
-                            if (Acknowledgement.Code != 0)
+                            if (Acknowledgement.Code != AcknowledgeCode.Success)
                             {
                                 break; //drop out of loop
                             }
@@ -491,7 +491,7 @@ namespace ELNETOR
                                                 
                         bool qTypeIsOptionGroup;
                         
-                        if (Acknowledgement.Code == 0)
+                        if (Acknowledgement.Code == AcknowledgeCode.Success)
                         {
                             // Radio and select questions, and any question without generic
                             // filters, are looked up by both object and property. Filtered
@@ -544,7 +544,7 @@ namespace ELNETOR
                                             foreach (XmlNode tmpPPNde in prepopXpathNodeList)
                                             {
                                                 Acknowledgement = GetAttributeValue(tmpPPNde, "id", out strPPID);
-                                                if (Acknowledgement.Code == 0)
+                                                if (Acknowledgement.Code == AcknowledgeCode.Success)
                                                 {
                                                     strExistingXPath = tmpPPNde.InnerText;
                                                     // A row with an empty xpath has no value, and its
@@ -560,7 +560,7 @@ namespace ELNETOR
                                                 counta++;
                                             }
                                             //now calculate the last index of the patient details item that has a value
-                                            if (Acknowledgement.Code == 0)
+                                            if (Acknowledgement.Code == AcknowledgeCode.Success)
                                             {
                                                 counta = 0;
                                                 // This first pass finds the last non-blank value so
@@ -631,7 +631,7 @@ namespace ELNETOR
                                                 // are records, and the one with the latest
                                                 // RecordedDate supplies the node that is matched to
                                                 // an option.
-                                                if (Acknowledgement.Code == 0 && currPatDetObj != null && Acknowledgement.Code == 0)
+                                                if (Acknowledgement.Code == AcknowledgeCode.Success && currPatDetObj != null && Acknowledgement.Code == AcknowledgeCode.Success)
                                                 {
                                                     if (multipleFlag)
                                                     {
@@ -643,11 +643,11 @@ namespace ELNETOR
                                                     {
                                                         PatientDetailsNode = currPatDetObj;
                                                     }
-                                                    if (Acknowledgement.Code == 0 && PatientDetailsNode != null)
+                                                    if (Acknowledgement.Code == AcknowledgeCode.Success && PatientDetailsNode != null)
                                                     {
                                                         Acknowledgement = GetOptionValue(currQuestionNode, PatientDetailsNode, tpiNSManager,
                                                             out patDetValue);
-                                                        if (Acknowledgement.Code != 0)
+                                                        if (Acknowledgement.Code != AcknowledgeCode.Success)
                                                         {
                                                             break; //drop out of the all question nodes loop.
                                                         }
@@ -678,7 +678,7 @@ namespace ELNETOR
                                         {
                                             Acknowledgement = SelectInfoFromPatientDetails(strExistingXPath, patientDetailsXml, tpiNSManager
                                                 , out PatientDetailsNode);
-                                            if (Acknowledgement.Code == 0)
+                                            if (Acknowledgement.Code == AcknowledgeCode.Success)
                                             {
                                                 if (HasFilters)
                                                 {
@@ -687,7 +687,7 @@ namespace ELNETOR
                                                         Acknowledgement = applyFilters(patientDetailsXml,tpiNSManager, prepopulationXml, filterStylesheetXml, filterSortStylesheetxml,
                                                             protocolXml, strQuestionId, PatientDetailsNode, applicationName, out FilteredPatientXml);
                                                     }
-                                                    if (Acknowledgement.Code != 0)
+                                                    if (Acknowledgement.Code != AcknowledgeCode.Success)
                                                     {
                                                         break;
                                                     }
@@ -706,7 +706,7 @@ namespace ELNETOR
                                             // optionally limited to maxRows. This happens after
                                             // filtering, so the row limit applies to records that
                                             // passed the filter.
-                                            if (Acknowledgement.Code == 0 && FilteredPatientXml != null)
+                                            if (Acknowledgement.Code == AcknowledgeCode.Success && FilteredPatientXml != null)
                                             {
                                                 Acknowledgement = SortAndRestrictSelectedPatientDetails(FilteredPatientXml, filterSortStylesheetxml,
                                                     maxRows, out FilteredPatientXml);
@@ -725,7 +725,7 @@ namespace ELNETOR
                             }
                         }
 
-                        if (Acknowledgement.Code == 0)
+                        if (Acknowledgement.Code == AcknowledgeCode.Success)
                         {
                             // A question gets an output element only when something was found: a
                             // filtered document, a matched node, or a non-empty value. Types not
@@ -777,12 +777,12 @@ namespace ELNETOR
             try
             {
                 Acknowledgement = ConvertXmlToXPathDocument(PatientDetailsXml.OuterXml, out objXD);
-                if (Acknowledgement.Code == 0)
+                if (Acknowledgement.Code == AcknowledgeCode.Success)
                 {
                     Acknowledgement = Transform(objXD, filterSortStylesheetxml, out SortedPatientDetailsXml);
                 }
 
-                if (Acknowledgement.Code == 0 && maxRows > 0)
+                if (Acknowledgement.Code == AcknowledgeCode.Success && maxRows > 0)
                 {
                     strTempXPath = "*/child::*[position() <= " + maxRows.ToString() + "]";
                     XmlNode tmpNode;
@@ -1011,10 +1011,10 @@ namespace ELNETOR
                     }
                 }
                 Acknowledgement = AppendAttribute(DataEntryXml, dataPatientEntryNode, "id", strQuestionId);
-                if (Acknowledgement.Code == 0)
+                if (Acknowledgement.Code == AcknowledgeCode.Success)
                 {
                     Acknowledgement = AppendAttribute(DataEntryXml, dataPatientEntryNode, "type", strQuestionType);
-                    if (Acknowledgement.Code == 0)
+                    if (Acknowledgement.Code == AcknowledgeCode.Success)
                     {
                         // Dates are expected as "yyyy-MM-dd" and rewritten as day, a three-letter
                         // month name in the current culture, then year. For example "2020-03-07"
@@ -1028,7 +1028,7 @@ namespace ELNETOR
                         // this node is not appended and the question loop ends with that code.
                         Acknowledgement = AppendAttribute(DataEntryXml, dataPatientEntryNode, "value", patDetValue);
                         
-                        if (Acknowledgement.Code == 0)
+                        if (Acknowledgement.Code == AcknowledgeCode.Success)
                         {
                             try
                             {
@@ -1152,7 +1152,7 @@ namespace ELNETOR
 
                         // A failed conversion writes an empty value for this column instead of
                         // the raw date; later columns and questions are not affected.
-                        if (dateAck.Code == 0)
+                        if (dateAck.Code == AcknowledgeCode.Success)
                         {
                             AppendAttribute(DataEntryXml, columnNode, "value", patDetValue);
                         }
@@ -1196,7 +1196,7 @@ namespace ELNETOR
             patDetNode = null;
 			Acknowledgement = NodeToXmlDocument(ParentNodePatInfo, ref PatientDetailsDoc);
 				
-            if (Acknowledgement.Code == 0)
+            if (Acknowledgement.Code == AcknowledgeCode.Success)
 			{
                 if (PatientDetailsDoc.DocumentElement.ChildNodes != null)
                 {
@@ -1265,17 +1265,17 @@ namespace ELNETOR
                 Acknowledgement.Code = (int)ErrorEnum.ErrorSelectingPatientDetailsFromXml;
                 Acknowledgement.UserMsg = "The patient details node is not available to apply the filters to.";
             }
-            if (Acknowledgement.Code == 0)
+            if (Acknowledgement.Code == AcknowledgeCode.Success)
             {
                 // The question's templates go into its own copy of the filter stylesheet, so the
                 // transform applies this question's filters only.
                 filterStylesheetXml = (XmlDocument)filterStylesheetXml.CloneNode(true);
                 Acknowledgement = CreateFilterStylesheet(protocolXml, strQuestionId, prepopulationXml, filterStylesheetXml, applicationName);
-                if (Acknowledgement.Code == 0)
+                if (Acknowledgement.Code == AcknowledgeCode.Success)
                 {
                     Acknowledgement = ConvertXmlToXPathDocument(nodePatInfo.OuterXml, out singlePatInfoXmlDoc);
                 }
-                if (Acknowledgement.Code == 0)
+                if (Acknowledgement.Code == AcknowledgeCode.Success)
                 {
                     Acknowledgement = Transform(singlePatInfoXmlDoc, filterStylesheetXml, out FilteredPatientXml);
                 }
@@ -1321,7 +1321,7 @@ namespace ELNETOR
 				Acknowledgement.Detail = "Error checking for question's generic filters: " + ex.Message;
 			}
 
-			if (Acknowledgement.Code == 0)
+			if (Acknowledgement.Code == AcknowledgeCode.Success)
 			{
 				if (objNodeList != null)
 				{
@@ -1456,7 +1456,7 @@ namespace ELNETOR
                 Acknowledgement.Code = (int)ErrorEnum.ErrorRetrievingFiltersCollection;
                 Acknowledgement.Source= ex.Source;
             }
-            if (Acknowledgement.Code == 0)
+            if (Acknowledgement.Code == AcknowledgeCode.Success)
             {
                 if (objnodeList != null)
                 {
