@@ -69,8 +69,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 			logonPage = "";
 			// The store path is resolved and a new Interface is built on every call; no state is
 			// kept between requests.
-			string p = Context.Request.MapPath( xmlDataStoreLocation );
-			Interface myInterface = new Interface( p );
+			Interface myInterface = new Interface( Context.Request.MapPath( xmlDataStoreLocation ) );
 			ack = myInterface.getLogonPage(instance, progName, progId, patientKey, token, out logonPage);
 			
 			
@@ -102,8 +101,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 		public bool getInstances(out string[] instanceNames)
 		{
 			bool result;
-			string p = Context.Request.MapPath( xmlDataStoreLocation );
-			Interface myInterface = new Interface( p );
+			Interface myInterface = new Interface( Context.Request.MapPath( xmlDataStoreLocation ) );
 			Acknowledge ack = myInterface.getInstances(out instanceNames );
 			
 			if(ack.Code == AcknowledgeCode.Success)
@@ -139,8 +137,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 			// with no status change counts as passed.
 			token = "";
 			pwdStatusCode = 0;
-			string p = Context.Request.MapPath( xmlDataStoreLocation );
-			Interface myInterface = new Interface( p );
+			Interface myInterface = new Interface( Context.Request.MapPath( xmlDataStoreLocation ) );
 			Acknowledge ack;
 			ack = myInterface.logon(username, password, instance, out token, out pwdStatusCode );
 			bool logonPassed = false;
@@ -178,8 +175,7 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 		public bool changePassword(string username, string oldpassword, string newpassword, string instance)
 		{
 			bool result;
-			string p = Context.Request.MapPath( xmlDataStoreLocation );
-			Interface myInterface = new Interface( p );
+			Interface myInterface = new Interface( Context.Request.MapPath( xmlDataStoreLocation ) );
 			Acknowledge ack = myInterface.changePassword( username, oldpassword, newpassword, instance);
 			
 			if(ack.Code == AcknowledgeCode.Success)

@@ -576,8 +576,8 @@ namespace ELNETOR
                                                 counta = 0;
                                                 for (; counta <= arr.GetUpperBound(0); counta++)
                                                 {
-                                                    patDetValue = arr[counta, 0].ToString();
-                                                    strPPID = arr[counta, 1].ToString();
+                                                    patDetValue = arr[counta, 0];
+                                                    strPPID = arr[counta, 1];
                                                     if (patDetValue.Trim().Length > 0)
                                                     {
                                                         if (counta != lastValueIndex)
@@ -631,7 +631,7 @@ namespace ELNETOR
                                                 // are records, and the one with the latest
                                                 // RecordedDate supplies the node that is matched to
                                                 // an option.
-                                                if (Acknowledgement.Code == AcknowledgeCode.Success && currPatDetObj != null && Acknowledgement.Code == AcknowledgeCode.Success)
+                                                if (Acknowledgement.Code == AcknowledgeCode.Success && currPatDetObj != null)
                                                 {
                                                     if (multipleFlag)
                                                     {
@@ -786,7 +786,6 @@ namespace ELNETOR
                 {
                     strTempXPath = "*/child::*[position() <= " + maxRows.ToString() + "]";
                     XmlNode tmpNode;
-                    XmlNode parentNode;
                     XmlNodeList foundMaxPatRecTags = SortedPatientDetailsXml.SelectNodes(strTempXPath);
                     if (foundMaxPatRecTags != null)
                     {
@@ -798,8 +797,7 @@ namespace ELNETOR
                                 // Only the first kept row's parent is cloned, shallow, so that the
                                 // result has the original root element with just the kept rows
                                 // under it. Every kept row is appended to this single clone.
-                                parentNode = currNode.ParentNode.CloneNode(false);
-                                refinedPatDetNode = parentNode;
+                                refinedPatDetNode = currNode.ParentNode.CloneNode(false);
                             }
                             if (refinedPatDetNode != null)
                             {
@@ -1056,10 +1054,10 @@ namespace ELNETOR
             try
             {
                 string[] arrDate = dateValue.Split("-".ToCharArray());
-                intyear = int.Parse(arrDate[0].ToString());
-                intmonth = int.Parse(arrDate[1].ToString());
-                intday = int.Parse(arrDate[2].ToString());
-                dateValue = intday.ToString() + "-" + DateTimeFormatInfo.CurrentInfo.GetMonthName(intmonth).Substring(0, 3).ToString()
+                intyear = int.Parse(arrDate[0]);
+                intmonth = int.Parse(arrDate[1]);
+                intday = int.Parse(arrDate[2]);
+                dateValue = intday.ToString() + "-" + DateTimeFormatInfo.CurrentInfo.GetMonthName(intmonth).Substring(0, 3)
                     + "-" + intyear.ToString();
             }
             catch (Exception ex)
@@ -1335,13 +1333,11 @@ namespace ELNETOR
 		//this function checks for a question type that has a patient info to be selected in conjunction with an option.
 		private bool isOptionGroup(string strQuestionType)
 		{
-			bool flagOptionGroup = strQuestionType == "radio" || strQuestionType == "select";
-			return flagOptionGroup;
+			return strQuestionType == "radio" || strQuestionType == "select";
 		}
 		private bool isTable(string strQuestionType)
 		{
-			bool flagTable = (strQuestionType == "table" || strQuestionType == "dynaTable");
-			return flagTable;
+			return strQuestionType == "table" || strQuestionType == "dynaTable";
 		}
 
 		//this function gets the "value" attribute of a patdetinfo node's corresponding "option" in the question's node
@@ -1381,13 +1377,11 @@ namespace ELNETOR
 
                     foreach(XmlNode patdetregexAttrib in patdetRegexNodeList)
                     {
-                        string temp_regex_value;
-                        temp_regex_value = patdetregexAttrib.Value;
                         // The option picked is the first filter whose value is a regex that
                         // matches the code, in document order. A regex that matches nothing leaves
                         // strValue empty.
                         if (System.Text.RegularExpressions.Regex.IsMatch
-                                (codeValue, temp_regex_value))
+                                (codeValue, patdetregexAttrib.Value))
                         {
                             //select the corresponding option based on "option/@value
                             strXPath = "ancestor::option";

@@ -18,8 +18,7 @@ namespace XsltTransformation.ExtensionObjects
         {
             // filterValue is the pattern and actualValue the input, so the match can be anywhere
             // in actualValue unless the pattern is anchored.
-            bool result = Regex.IsMatch(actualValue, filterValue);
-            return result;
+            return Regex.IsMatch(actualValue, filterValue);
         }
     }
 }

@@ -18,8 +18,7 @@ namespace XsltTransformation.ExtensionObjects
         {
             // Unlike RegexMatch, the first argument is the input and filterScheme is the pattern,
             // so the argument order differs between the two helpers.
-            bool result = Regex.IsMatch(actualScheme, filterScheme);
-            return result;
+            return Regex.IsMatch(actualScheme, filterScheme);
         }
     }
 }
