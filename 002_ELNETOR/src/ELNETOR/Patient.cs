@@ -397,7 +397,7 @@ namespace ELNETOR
             Boolean HasFilters;
             Boolean multipleFlag;
             string[,] arr;
-            int counta, lastValueIndex;
+            int index, lastValueIndex;
             int maxRows = 0;
 
 
@@ -489,7 +489,7 @@ namespace ELNETOR
                         }
                        
                                                 
-                        bool qTypeIsOptionGroup;
+                        bool lookUpByObjectAndProperty;
                         
                         if (Acknowledgement.Code == AcknowledgeCode.Success)
                         {
@@ -498,10 +498,10 @@ namespace ELNETOR
                             // questions and tables are looked up by object alone and go through
                             // the node/filter path below. A table never takes the property path,
                             // even when it has no filters.
-                            qTypeIsOptionGroup = (HasFilters == false || isOptionGroup(strQuestionType)) && !isTable(strQuestionType);
+                            lookUpByObjectAndProperty = (HasFilters == false || isOptionGroup(strQuestionType)) && !isTable(strQuestionType);
 
                             // getting patient details about a field question
-                            if (qTypeIsOptionGroup)
+                            if (lookUpByObjectAndProperty)
                             {
                                 strExistingXPath = "/questions/question[@object='" + strObjectValue + "' and @property='" + strPropertyValue + "']/xpath";
                             }
@@ -514,7 +514,7 @@ namespace ELNETOR
                             //currQuestionNode object element in the prepop xml
                             try
                             {
-                                if (qTypeIsOptionGroup)
+                                if (lookUpByObjectAndProperty)
                                 {
                                     prepopXpathNodeList = prepopulationXml.SelectNodes(strExistingXPath);
                                     XPathNode = prepopXpathNodeList.Item(0);
@@ -539,48 +539,48 @@ namespace ELNETOR
                                         if (formatStr.Length > 0)
                                         {
                                             formattedPatDetValue = formatStr;
-                                            counta = 0;
+                                            index = 0;
                                             arr = new string[prepopXpathNodeList.Count, 2];
-                                            foreach (XmlNode tmpPPNde in prepopXpathNodeList)
+                                            foreach (XmlNode prepopXpathNode in prepopXpathNodeList)
                                             {
-                                                Acknowledgement = GetAttributeValue(tmpPPNde, "id", out strPPID);
+                                                Acknowledgement = GetAttributeValue(prepopXpathNode, "id", out strPPID);
                                                 if (Acknowledgement.Code == AcknowledgeCode.Success)
                                                 {
-                                                    strExistingXPath = tmpPPNde.InnerText;
+                                                    strExistingXPath = prepopXpathNode.InnerText;
                                                     // A row with an empty xpath has no value, and its
                                                     // marker is removed like that of a blank value.
-                                                    arr[counta, 0] = "";
-                                                    arr[counta, 1] = strPPID;
+                                                    arr[index, 0] = "";
+                                                    arr[index, 1] = strPPID;
                                                     if (strExistingXPath.Length > 0)
                                                     {
                                                         SelectInfoFromPatientDetails(strExistingXPath, patientDetailsXml, tpiNSManager, out patDetValue);
-                                                        arr[counta, 0] = patDetValue;
+                                                        arr[index, 0] = patDetValue;
                                                     }
                                                 }
-                                                counta++;
+                                                index++;
                                             }
                                             //now calculate the last index of the patient details item that has a value
                                             if (Acknowledgement.Code == AcknowledgeCode.Success)
                                             {
-                                                counta = 0;
+                                                index = 0;
                                                 // This first pass finds the last non-blank value so
                                                 // that the separator is added between values only,
                                                 // never after the final one.
-                                                for (; counta <= arr.GetUpperBound(0); counta++)
+                                                for (; index <= arr.GetUpperBound(0); index++)
                                                 {
-                                                    if (arr[counta, 0].Trim().Length > 0)
+                                                    if (arr[index, 0].Trim().Length > 0)
                                                     {
-                                                        lastValueIndex = counta;
+                                                        lastValueIndex = index;
                                                     }
                                                 }
-                                                counta = 0;
-                                                for (; counta <= arr.GetUpperBound(0); counta++)
+                                                index = 0;
+                                                for (; index <= arr.GetUpperBound(0); index++)
                                                 {
-                                                    patDetValue = arr[counta, 0];
-                                                    strPPID = arr[counta, 1];
+                                                    patDetValue = arr[index, 0];
+                                                    strPPID = arr[index, 1];
                                                     if (patDetValue.Trim().Length > 0)
                                                     {
-                                                        if (counta != lastValueIndex)
+                                                        if (index != lastValueIndex)
                                                         {
                                                             //Do not add the seperator on the last member of the array.
                                                             patDetValue = patDetValue + separator;
@@ -1076,7 +1076,7 @@ namespace ELNETOR
             int count;
             // A table question with no filtered document reaches here with null, and reading
             // DocumentElement throws. That is caught by the question loop as 21013.
-            XmlNode filteredNodeList = FilteredPatientXml.DocumentElement;
+            XmlNode filteredRecordsNode = FilteredPatientXml.DocumentElement;
             XmlNode tmpPrepopPropNode;
             XmlNode tmpPatientDetailsPropNode;
             XmlNodeList dynaTblColumns;
@@ -1092,7 +1092,7 @@ namespace ELNETOR
 
                 //This will loop through each of the property nodes i.e. records
                 count = 1;
-                foreach (XmlNode tmpPatDetPropertyNode in filteredNodeList)
+                foreach (XmlNode tmpPatDetPropertyNode in filteredRecordsNode)
                 {
                     //Create a Node for the Table Row and add to the table node
                     XmlElement dataEntryTableRowNode = DataEntryXml.CreateNode(XmlNodeType.Element, "row",
@@ -1174,7 +1174,7 @@ namespace ELNETOR
 
         private Acknowledge GetMostRecentValue(XmlNode ParentNodePatInfo, XmlNamespaceManager tpiNameSpaceManager, string strProperty, out string patDetValue, out XmlNode patDetNode)
         {
-            string recordedDatetxt, dateValueTxt, patDetValue1;
+            string recordedDatetxt, dateValueTxt, mostRecentValue;
             /****************************************************************************************************
              * Name: GetMostRecentValue()
              * 
@@ -1190,7 +1190,7 @@ namespace ELNETOR
 			//loop through all the nodes and Replace the value for the strProperty to incorporate the most 
 			//recently recorded value.
 			dateValueTxt = "";
-            patDetValue1 = "";
+            mostRecentValue = "";
             patDetNode = null;
 			Acknowledgement = NodeToXmlDocument(ParentNodePatInfo, ref PatientDetailsDoc);
 				
@@ -1214,7 +1214,7 @@ namespace ELNETOR
                                     PropertyNode = EachPatRecordNode.SelectSingleNode("descendant::tpi:" + strProperty, tpiNameSpaceManager);
                                     if (PropertyNode != null)
                                     {
-                                        patDetValue1 = PropertyNode.InnerText;
+                                        mostRecentValue = PropertyNode.InnerText;
                                     }
                                 }
                                 patDetNode = EachPatRecordNode;
@@ -1233,7 +1233,7 @@ namespace ELNETOR
                                     PropertyNode = EachPatRecordNode.SelectSingleNode("descendant::tpi:" + strProperty, tpiNameSpaceManager);
                                     if (PropertyNode != null)
                                     {
-                                        patDetValue1 = PropertyNode.InnerText;
+                                        mostRecentValue = PropertyNode.InnerText;
                                     }
                                 }
                                 patDetNode = EachPatRecordNode;
@@ -1244,7 +1244,7 @@ namespace ELNETOR
 			}
             // When strProperty is empty, patDetValue comes back "" and only patDetNode carries the
             // result. The option-group path relies on that node rather than on the value.
-            patDetValue = patDetValue1;
+            patDetValue = mostRecentValue;
 			return Acknowledgement;
 		}
 
@@ -1431,18 +1431,18 @@ namespace ELNETOR
             // generic handling of maritalstatus, smokingstatus, gender, and other optiongroup questiontypes where the only 
             // filtering is based on matching with optionvalue/patdetinfoxpath.
             ************************************************************************************************/
-            XmlNodeList objnodeList, objNodeList2;
+            XmlNodeList genericFilterNodes, filterGroupNodes;
             string xpath;
             string strPropertyValue = "";
             string patdetInfo;
-            string strOperator, strValueValue, strSchemaValue, strSystemValue;
+            string strOperator, strValueValue, strSchemeValue, strSystemValue;
             string singleFilter= "";
             int count;
-            objnodeList = null;
+            genericFilterNodes = null;
             xpath = "/descendant::question[@id='" + questionId + "']/filters[@type='Generic']";
             try
             {
-                objnodeList = protocolXml.DocumentElement.SelectNodes(xpath);
+                genericFilterNodes = protocolXml.DocumentElement.SelectNodes(xpath);
             }
             catch (Exception ex)
             {
@@ -1452,10 +1452,10 @@ namespace ELNETOR
             }
             if (Acknowledgement.Code == AcknowledgeCode.Success)
             {
-                if (objnodeList != null)
+                if (genericFilterNodes != null)
                 {
                     //for each 'filter' element
-                    foreach (XmlNode filterNode in objnodeList)
+                    foreach (XmlNode filterNode in genericFilterNodes)
                     {
                         try
                         {
@@ -1484,18 +1484,18 @@ namespace ELNETOR
                             Acknowledgement.Detail = ex.Message;
                             break;
                         }
-                        objNodeList2 = filterNode.ChildNodes;
-                        foreach (XmlNode filterSetItem in objNodeList2)
+                        filterGroupNodes = filterNode.ChildNodes;
+                        foreach (XmlNode filterSetItem in filterGroupNodes)
                         {
                             //check for scheme or/and system identifiers
-                            strSchemaValue = "";
+                            strSchemeValue = "";
                             strSystemValue = "";
                             count= filterSetItem.Attributes.Count;
                             if (count > 0)
                             {
                                 if (filterSetItem.Attributes.GetNamedItem("scheme") != null)
                                 {
-                                    strSchemaValue = filterSetItem.Attributes.GetNamedItem("scheme").Value;
+                                    strSchemeValue = filterSetItem.Attributes.GetNamedItem("scheme").Value;
                                 }
                                 if (filterSetItem.Attributes.GetNamedItem("system") != null)
                                 {
@@ -1507,13 +1507,13 @@ namespace ELNETOR
                             if (strSystemValue.ToLower() == strTpaName.ToLower() || strSystemValue == "")
                             {
                                 singleFilter += "(";
-                                if (strSchemaValue != "")
+                                if (strSchemeValue != "")
                                 {
                                     // The SchMatObj, DatMatObj and RegExpObj prefixes must be
                                     // bound in the filter stylesheet to the extension-object URNs
                                     // registered in Transform. Otherwise the generated test fails
                                     // to compile.
-                                    singleFilter += "SchMatObj:SchemeMatch(string(descendant::tpi:Scheme/text()), '" + strSchemaValue + "') and ";
+                                    singleFilter += "SchMatObj:SchemeMatch(string(descendant::tpi:Scheme/text()), '" + strSchemeValue + "') and ";
                                 }
                                 foreach (XmlNode filterSetChildNode in filterSetItem.ChildNodes)
                                 {
