@@ -85,8 +85,8 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 					buildSoapException( ack.Code.ToString(), ack.Detail, ack.UserMsg );
 				// The fault code is the unqualified name "Error", so clients cannot tell these
 				// failures apart by fault code and must read the Code element in the detail.
-				XmlQualifiedName faultCodeLocation = new XmlQualifiedName("Error");
-				throw new SoapException(ack.UserMsg , faultCodeLocation, ack.Source, errorDetails);
+				XmlQualifiedName faultCode = new XmlQualifiedName("Error");
+				throw new SoapException(ack.UserMsg , faultCode, ack.Source, errorDetails);
 			}
 
 			return result;
@@ -113,8 +113,8 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 				XmlNode errorDetails = buildSoapException(ack.Code.ToString(),
 					ack.Detail,
 					ack.UserMsg );
-				XmlQualifiedName faultCodeLocation = new XmlQualifiedName("Error");
-				throw new SoapException(ack.UserMsg , faultCodeLocation, ack.Source, errorDetails);
+				XmlQualifiedName faultCode = new XmlQualifiedName("Error");
+				throw new SoapException(ack.UserMsg , faultCode, ack.Source, errorDetails);
 			}
 
 			return result;
@@ -156,8 +156,8 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 				XmlNode errorDetails = buildSoapException(ack.Code.ToString(),
 					ack.Detail,
 					ack.UserMsg );
-				XmlQualifiedName faultCodeLocation = new XmlQualifiedName("Error");
-				throw new SoapException(ack.UserMsg , faultCodeLocation, ack.Source, errorDetails);
+				XmlQualifiedName faultCode = new XmlQualifiedName("Error");
+				throw new SoapException(ack.UserMsg , faultCode, ack.Source, errorDetails);
 			}
 
 			return logonPassed;
@@ -187,8 +187,8 @@ namespace LORVARA.Gateway.ThirdPartyInterface
 				XmlNode errorDetails = buildSoapException(ack.Code.ToString(),
 					ack.Detail,
 					ack.UserMsg );
-				XmlQualifiedName faultCodeLocation = new XmlQualifiedName("Error");
-				throw new SoapException(ack.UserMsg , faultCodeLocation, ack.Source, errorDetails);
+				XmlQualifiedName faultCode = new XmlQualifiedName("Error");
+				throw new SoapException(ack.UserMsg , faultCode, ack.Source, errorDetails);
 			}
 
 			return result;
