@@ -26,9 +26,9 @@ namespace LORVARA.Gateway.InterfaceTypes
             m_lngFileSize = 0;
             m_lngMessageId = 0;
             m_intFileType = 0;
-            // 1753 is the same zero date as GatewayConstants.ZERO_DATE_STRING and stands for "no
-            // upload time yet". The day-month-year text is parsed with the invariant culture.
-            m_dtUploadTime = System.DateTime.Parse("01/Jan/1753", System.Globalization.CultureInfo.InvariantCulture);
+            // The zero date, 1753, stands for "no upload time yet". The day-month-year text is
+            // parsed with the invariant culture.
+            m_dtUploadTime = System.DateTime.Parse(GatewayConstants.ZERO_DATE_STRING, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public string FileName

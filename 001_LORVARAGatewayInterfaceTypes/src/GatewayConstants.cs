@@ -10,7 +10,7 @@ namespace LORVARA.Gateway.InterfaceTypes
         /// </summary>
         public const int ERROR_ENUM_START = 20000;
         /// <summary>
-        /// This must stay the same text that Attachment parses for its zero upload time.
+        /// Attachment parses this text for its zero upload time.
         /// </summary>
         public const string ZERO_DATE_STRING = "01/Jan/1753";
         public const string ID_SCHEME = "CHI";
